@@ -1,0 +1,130 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+
+namespace Beneficios_Tributarios
+{
+   /// <summary>
+   /// Same query helpers, but each call opens its own connection built by Conexion(). None of these
+   /// methods close the connection.
+   /// </summary>
+   public class Utilidades_Alcaldia
+    {
+        private SqlConnection objConection;
+        private SqlCommand objCommand;
+        private SqlDataReader objReader;
+        private SqlDataAdapter objDataAdapter;
+        private DataSet objSet;
+
+        private String strErrores;
+        private String strCadenaconexion;
+
+        private String strSql;
+
+        public SqlConnection ObjConection
+        {
+            get { return objConection; }
+            set { objConection = value; }
+        }
+        public SqlCommand ObjCommand
+        {
+            get { return objCommand; }
+            set { objCommand = value; }
+        }
+
+        public string StrCadenaconexion
+        {
+            get { return strCadenaconexion; }
+            set { strCadenaconexion = value; }
+        }
+
+        public string StrSql
+        {
+            get { return strSql; }
+            set { strSql = value; }
+        }
+
+        public String StrErrores
+        {
+            get { return strErrores; }
+            set { strErrores = value; }
+        }
+
+        public SqlConnection Conexion()
+        {
+            objConection = new SqlConnection("Data Source=nombre del servidor de la bd;Initial Catalog=nombre de la base de datos;Integrated Security=True");
+            return ObjConection;
+        }
+
+        /// <summary>
+        /// Unlike the other class, an exception here yields 0, so a failed query cannot be told
+        /// apart from a result that did not have exactly one row.
+        /// </summary>
+        public int ConsultarUnValor(String Consulta)
+        {
+            int cantidad = 0;
+
+            try
+            {
+                // Conexion() assigns objConection before returning it, which is why Open on the
+                // field opens this command's connection.
+                objCommand = new SqlCommand(Consulta, Conexion());
+                objConection.Open();
+                objReader = objCommand.ExecuteReader();
+
+                while (objReader.Read())
+                {
+                    cantidad++;
+                }
+
+                if (cantidad == 1)
+                {
+                    return 1;
+                }
+
+                return 0;
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+
+        }
+
+        public DataSet ConsultarTodo(String Consulta)
+        {
+            try
+            {
+                objCommand = new SqlCommand(Consulta, Conexion());
+                objConection.Open();
+                objDataAdapter = new SqlDataAdapter(objCommand);
+                objSet = new DataSet();
+                objDataAdapter.Fill(objSet);
+                return objSet;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// The returned reader holds the connection open until the caller closes both.
+        /// </summary>
+        public SqlDataReader ConsultarTodoReader(String Consulta)
+        {
+            try
+            {
+                objCommand = new SqlCommand(Consulta, Conexion());
+                objConection.Open();
+                objReader = objCommand.ExecuteReader();
+
+                return objReader;
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+    }
+}
