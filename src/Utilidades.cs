@@ -39,12 +39,12 @@ namespace Beneficios_Tributarios
         }
 
         /// <summary>
-        /// Replaces objConection with a fixed connection string. It is not used by the query
-        /// methods in this class, which go through ConexionDesarrollo.
+        /// Replaces objConection with a new connection from the "conexionDesarrollo" setting. It is
+        /// not used by the query methods in this class, which go through ConexionDesarrollo.
         /// </summary>
         public SqlConnection Conexion()
         {
-            objConection = new SqlConnection("Data Source=203.0.113.8;Initial Catalog=DESARROLLO;Persist Security Info=True;User ID=desarrollosql;Password=YOUR_PASSWORD");
+            objConection = new SqlConnection(ConfigurationManager.ConnectionStrings["conexionDesarrollo"].ConnectionString);
             return ObjConection;
         }
         public SqlConnection ObjConection

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -52,7 +53,7 @@ namespace Beneficios_Tributarios
 
         public SqlConnection Conexion()
         {
-            objConection = new SqlConnection("Data Source=nombre del servidor de la bd;Initial Catalog=nombre de la base de datos;Integrated Security=True");
+            objConection = new SqlConnection(ConfigurationManager.ConnectionStrings["conexionAlcaldia"].ConnectionString);
             return ObjConection;
         }
 
