@@ -25,7 +25,8 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// Runs the scripts (batches split on GO lines), then serves each client on its own thread.
+        /// Runs the scripts (batches split on GO lines, whole-line comments dropped), then serves each
+        /// client on its own thread.
         /// </summary>
         public static void Iniciar(int puerto, params string[] scripts)
         {
@@ -33,7 +34,8 @@ namespace SqlServer
             bool nocount = false;
             foreach (string script in scripts)
             {
-                foreach (string lote in Regex.Split(File.ReadAllText(script), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                string texto = Regex.Replace(File.ReadAllText(script), @"^\s*--.*$", "", RegexOptions.Multiline);
+                foreach (string lote in Regex.Split(texto, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
                 {
                     Ejecutar(new BinaryWriter(Stream.Null), lote, new List<(string, object)>(), 0xFD, ref nocount);
                 }
