@@ -147,7 +147,7 @@ namespace SqlServer
                     }
                 }
             }
-            catch (Exception e) when (e is InvalidOperationException || e is NotSupportedException)
+            catch (Exception e)
             {
                 Error(w, e.Message, 0xFE);
                 return;
@@ -189,8 +189,8 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// Runs a batch or an RPC and ends the reply; a SQLite failure becomes an ERROR token and the
-        /// connection stays usable.
+        /// Runs a batch or an RPC and ends the reply; a failure, such as SQLite's, becomes an ERROR
+        /// token and the connection stays usable.
         /// </summary>
         private static void Responder(BinaryWriter w, string texto, bool rpc, List<(string, object)> parametros, ref bool nocount)
         {
@@ -198,7 +198,7 @@ namespace SqlServer
             {
                 Ejecutar(w, texto, parametros, rpc ? (byte)0xFF : (byte)0xFD, ref nocount);
             }
-            catch (SqliteException e)
+            catch (Exception e)
             {
                 Error(w, e.Message, rpc ? (byte)0xFE : (byte)0xFD);
                 return;
@@ -254,7 +254,7 @@ namespace SqlServer
                 }
             }
         }
-    
+
         /// <summary>
         /// Sends COLMETADATA and the rows, and returns how many rows were sent.
         /// </summary>
