@@ -250,7 +250,14 @@ namespace SqlServer
                         continue;
                     }
                     int comando = Array.IndexOf(new[] { "INSERT", "DELETE", "UPDATE" }, Regex.Match(sentencia, @"^\s*(\w+)").Groups[1].Value.ToUpperInvariant());
-                    Fin(w, fin, comando < 0 ? (ushort)0x01 : contado, comando < 0 ? (ushort)0 : (ushort)(0xC3 + comando), comando < 0 ? 0 : objReader.RecordsAffected);
+                    if (comando < 0)
+                    {
+                        Fin(w, fin, 0x01, 0, 0);
+                    }
+                    else
+                    {
+                        Fin(w, fin, contado, (ushort)(0xC3 + comando), objReader.RecordsAffected);
+                    }
                 }
             }
         }
