@@ -25,5 +25,21 @@ namespace Beneficios_Tributarios.Tests
         {
             return tabla.AsEnumerable().Select(fila => fila[columna]).ToList();
         }
+
+        /// <summary>
+        /// Reads the first column of every row, then closes the reader.
+        /// </summary>
+        protected static List<object> Columna(SqlDataReader objReader)
+        {
+            List<object> valores = new List<object>();
+            using (objReader)
+            {
+                while (objReader.Read())
+                {
+                    valores.Add(objReader[0]);
+                }
+            }
+            return valores;
+        }
     }
 }

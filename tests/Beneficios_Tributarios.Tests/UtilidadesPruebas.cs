@@ -31,15 +31,7 @@ namespace Beneficios_Tributarios.Tests
         public void ConsultarTodoReaderLeeLasFilas()
         {
             utilidades.Insert("INSERT INTO Fiscalizacion.Logins (Usuario, Nombre) VALUES ('u3', 'Ana'), ('u3', 'Luis')");
-            List<string> nombres = new List<string>();
-            using (SqlDataReader objReader = utilidades.ConsultarTodoReader("SELECT Nombre FROM Fiscalizacion.Logins WHERE Usuario = 'u3'"))
-            {
-                while (objReader.Read())
-                {
-                    nombres.Add(objReader.GetString(0));
-                }
-            }
-            Assert.Equal(new List<string> { "Ana", "Luis" }, nombres);
+            Assert.Equal(new List<object> { "Ana", "Luis" }, Columna(utilidades.ConsultarTodoReader("SELECT Nombre FROM Fiscalizacion.Logins WHERE Usuario = 'u3'")));
         }
 
         [Fact]

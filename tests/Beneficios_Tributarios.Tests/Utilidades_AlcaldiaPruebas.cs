@@ -36,15 +36,7 @@ namespace Beneficios_Tributarios.Tests
         public void ConsultarTodoReaderLeeLasFilas()
         {
             new Utilidades().Insert("INSERT INTO Fiscalizacion.Logins (Usuario, Nombre) VALUES ('a22', 'Ana'), ('a22', 'Luis')");
-            List<string> nombres = new List<string>();
-            using (SqlDataReader objReader = alcaldia.ConsultarTodoReader("SELECT Nombre FROM Fiscalizacion.Logins WHERE Usuario = 'a22'"))
-            {
-                while (objReader.Read())
-                {
-                    nombres.Add(objReader.GetString(0));
-                }
-            }
-            Assert.Equal(new List<string> { "Ana", "Luis" }, nombres);
+            Assert.Equal(new List<object> { "Ana", "Luis" }, Columna(alcaldia.ConsultarTodoReader("SELECT Nombre FROM Fiscalizacion.Logins WHERE Usuario = 'a22'")));
         }
     }
 }
