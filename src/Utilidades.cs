@@ -83,16 +83,16 @@ namespace Beneficios_Tributarios
         public int ConsultarUnValor(String Consulta)
         {          
             int cantidad = 0;
-            // The connection and reader are left open after return, so a second call on the same
-            // instance opens a new connection while the old reader is still alive.
+            // Closing the reader also closes its connection (CommandBehavior.CloseConnection).
             objCommand = new SqlCommand(Consulta, ConexionDesarrollo);
             objConection.Open();
-            objReader = objCommand.ExecuteReader();            
+            objReader = objCommand.ExecuteReader(CommandBehavior.CloseConnection);            
 
             while (objReader.Read())
             {
                 cantidad++;
             }
+            objReader.Close();
             if (cantidad == 1)
             {
                 return 1;
@@ -108,7 +108,7 @@ namespace Beneficios_Tributarios
 
         /// <summary>
         /// Fill runs against a connection that is already open, so the adapter leaves it open
-        /// afterwards. Nothing here closes it.
+        /// afterwards; the finally block closes it.
         /// </summary>
         public DataSet ConsultarTodo(String Consulta)
         {
@@ -125,10 +125,14 @@ namespace Beneficios_Tributarios
             {
                 throw;
             }
+            finally
+            {
+                objConection.Close();
+            }
         }
         /// <summary>
-        /// The caller owns the returned reader and must close it. The reader is created without
-        /// CommandBehavior.CloseConnection, so closing it does not close the connection.
+        /// The caller owns the returned reader and must close it. The reader is created with
+        /// CommandBehavior.CloseConnection, so closing it also closes the connection.
         /// </summary>
         public SqlDataReader ConsultarTodoReader(String Consulta)
         {
@@ -136,7 +140,7 @@ namespace Beneficios_Tributarios
             {
                 objCommand = new SqlCommand(Consulta, ConexionDesarrollo);
                 objConection.Open();
-                objReader  = objCommand.ExecuteReader();
+                objReader  = objCommand.ExecuteReader(CommandBehavior.CloseConnection);
                
                 return objReader;
             }

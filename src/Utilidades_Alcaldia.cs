@@ -6,8 +6,8 @@ using System.Data.SqlClient;
 namespace Beneficios_Tributarios
 {
    /// <summary>
-   /// Same query helpers, but each call opens its own connection built by Conexion(). None of these
-   /// methods close the connection.
+   /// Same query helpers, but each call opens its own connection built by Conexion(). Each method
+   /// closes it before returning, except ConsultarTodoReader, whose connection closes with its reader.
    /// </summary>
    public class Utilidades_Alcaldia
     {
@@ -71,12 +71,13 @@ namespace Beneficios_Tributarios
                 // field opens this command's connection.
                 objCommand = new SqlCommand(Consulta, Conexion());
                 objConection.Open();
-                objReader = objCommand.ExecuteReader();
+                objReader = objCommand.ExecuteReader(CommandBehavior.CloseConnection);
 
                 while (objReader.Read())
                 {
                     cantidad++;
                 }
+                objReader.Close();
 
                 if (cantidad == 1)
                 {
@@ -107,10 +108,14 @@ namespace Beneficios_Tributarios
             {
                 throw;
             }
+            finally
+            {
+                objConection.Close();
+            }
         }
 
         /// <summary>
-        /// The returned reader holds the connection open until the caller closes both.
+        /// The returned reader holds the connection open until the caller closes the reader.
         /// </summary>
         public SqlDataReader ConsultarTodoReader(String Consulta)
         {
@@ -118,7 +123,7 @@ namespace Beneficios_Tributarios
             {
                 objCommand = new SqlCommand(Consulta, Conexion());
                 objConection.Open();
-                objReader = objCommand.ExecuteReader();
+                objReader = objCommand.ExecuteReader(CommandBehavior.CloseConnection);
 
                 return objReader;
             }

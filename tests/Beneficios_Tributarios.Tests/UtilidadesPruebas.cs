@@ -17,6 +17,7 @@ namespace Beneficios_Tributarios.Tests
             Assert.Equal(0, utilidades.ConsultarUnValor("SELECT nit FROM Fiscalizacion.tblRestriccion WHERE nit = 'u1z'"));
             Assert.Equal(1, utilidades.ConsultarUnValor("SELECT nit FROM Fiscalizacion.tblRestriccion WHERE nit = 'u1a'"));
             Assert.Equal(0, utilidades.ConsultarUnValor("SELECT nit FROM Fiscalizacion.tblRestriccion WHERE nit = 'u1b'"));
+            Assert.Equal(ConnectionState.Closed, utilidades.ObjConection.State);
         }
 
         [Fact]
@@ -25,6 +26,7 @@ namespace Beneficios_Tributarios.Tests
             utilidades.Insert("INSERT INTO Fiscalizacion.Logins (Usuario, Nombre) VALUES ('u2', 'Ana'), ('u2', 'Luis')");
             DataSet objSet = utilidades.ConsultarTodo("SELECT Nombre FROM Fiscalizacion.Logins WHERE Usuario = 'u2'");
             Assert.Equal(new List<object> { "Ana", "Luis" }, Columna(objSet.Tables[0], "Nombre"));
+            Assert.Equal(ConnectionState.Closed, utilidades.ObjConection.State);
         }
 
         [Fact]
@@ -32,6 +34,7 @@ namespace Beneficios_Tributarios.Tests
         {
             utilidades.Insert("INSERT INTO Fiscalizacion.Logins (Usuario, Nombre) VALUES ('u3', 'Ana'), ('u3', 'Luis')");
             Assert.Equal(new List<object> { "Ana", "Luis" }, Columna(utilidades.ConsultarTodoReader("SELECT Nombre FROM Fiscalizacion.Logins WHERE Usuario = 'u3'")));
+            Assert.Equal(ConnectionState.Closed, utilidades.ObjConection.State);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 using Xunit;
 
@@ -21,6 +22,7 @@ namespace Beneficios_Tributarios.Tests
         {
             new Utilidades().Insert("INSERT INTO Fiscalizacion.Logins (Usuario) VALUES ('a20')");
             Assert.Equal(1, alcaldia.ConsultarUnValor("SELECT Usuario FROM Fiscalizacion.Logins WHERE Usuario = 'a20'"));
+            Assert.Equal(ConnectionState.Closed, alcaldia.ObjConection.State);
             Assert.Equal(0, alcaldia.ConsultarUnValor("SELECT Usuario FROM Fiscalizacion.NoExiste"));
         }
 
@@ -29,6 +31,7 @@ namespace Beneficios_Tributarios.Tests
         {
             new Utilidades().Insert("INSERT INTO Fiscalizacion.Logins (Usuario, Nombre) VALUES ('a21', 'Ana'), ('a21', 'Luis')");
             Assert.Equal(new List<object> { "Ana", "Luis" }, Columna(alcaldia.ConsultarTodo("SELECT Nombre FROM Fiscalizacion.Logins WHERE Usuario = 'a21'").Tables[0], "Nombre"));
+            Assert.Equal(ConnectionState.Closed, alcaldia.ObjConection.State);
             Assert.Throws<SqlException>(() => alcaldia.ConsultarTodo("SELECT Nombre FROM Fiscalizacion.NoExiste"));
         }
 
@@ -37,6 +40,7 @@ namespace Beneficios_Tributarios.Tests
         {
             new Utilidades().Insert("INSERT INTO Fiscalizacion.Logins (Usuario, Nombre) VALUES ('a22', 'Ana'), ('a22', 'Luis')");
             Assert.Equal(new List<object> { "Ana", "Luis" }, Columna(alcaldia.ConsultarTodoReader("SELECT Nombre FROM Fiscalizacion.Logins WHERE Usuario = 'a22'")));
+            Assert.Equal(ConnectionState.Closed, alcaldia.ObjConection.State);
         }
     }
 }
