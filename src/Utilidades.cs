@@ -151,8 +151,8 @@ namespace Beneficios_Tributarios
         }
 
         /// <summary>
-        /// Returns the affected row count, or 0 on any exception. A failed statement and a
-        /// statement that changed no rows therefore look the same to the caller.
+        /// Returns the affected row count, or 0 on any exception. The exception's message is then
+        /// kept in StrErrores, which tells a failed statement apart from one that changed no rows.
         /// </summary>
         public int Insert(String Consulta)
         {
@@ -164,8 +164,9 @@ namespace Beneficios_Tributarios
                 return resultado;
             }
 
-            catch
+            catch (Exception ex)
             {
+               strErrores = ex.Message;
                return 0;
             }
             finally

@@ -58,8 +58,8 @@ namespace Beneficios_Tributarios
         }
 
         /// <summary>
-        /// Unlike the other class, an exception here yields 0, so a failed query cannot be told
-        /// apart from a result that did not have exactly one row.
+        /// Unlike the other class, an exception here yields 0. Its message is then kept in
+        /// StrErrores, which tells a failed query apart from a result without exactly one row.
         /// </summary>
         public int ConsultarUnValor(String Consulta)
         {
@@ -86,8 +86,9 @@ namespace Beneficios_Tributarios
 
                 return 0;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                strErrores = ex.Message;
                 return 0;
             }
 

@@ -42,6 +42,7 @@ namespace Beneficios_Tributarios.Tests
         {
             Assert.Equal(2, utilidades.Insert("INSERT INTO Fiscalizacion.Logins (Usuario) VALUES ('u4'), ('u4')"));
             Assert.Equal(0, utilidades.Insert("INSERT INTO Fiscalizacion.NoExiste (Usuario) VALUES ('u4')"));
+            Assert.NotNull(utilidades.StrErrores);
         }
 
         [Theory]
