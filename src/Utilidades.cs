@@ -251,7 +251,6 @@ namespace Beneficios_Tributarios
         public DataTable TeceroConsutarPredialPorNit(String nit)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             SqlParameter parametronit = new SqlParameter();
             parametronit.ParameterName = "@TERNUMDOC";
@@ -271,7 +270,6 @@ namespace Beneficios_Tributarios
         public DataTable TeceroConsutarIndustriaPorNit(String nit)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             SqlParameter parametronit = new SqlParameter();
             parametronit.ParameterName = "@TERNUMDOC";
@@ -290,7 +288,6 @@ namespace Beneficios_Tributarios
         public DataTable TerceroCobrocoactivoConsultar(String nit)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             SqlParameter parametronit = new SqlParameter();
             parametronit.ParameterName = "@TERNUMDOC";
@@ -314,7 +311,6 @@ namespace Beneficios_Tributarios
         public Boolean RestriccionVerificarRegistroPorNit(String nit)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             string query = "select nit from Fiscalizacion.tblRestriccion where nit=@nit" + " and " + " bloqueo=" + (int)0;
 
@@ -332,7 +328,6 @@ namespace Beneficios_Tributarios
         public DataTable RegistroPorNitDependenciaVerificar(String nit, clases.EnumTipoDependenciaProceso tipoDependencia)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
             
             // The dependency value is concatenated as its enum integer, for example CobroCoactivo
             // gives "TipoDependenciaProceso=4". Only nit is a SQL parameter.
@@ -354,7 +349,6 @@ namespace Beneficios_Tributarios
         {
             List<int> listTipoDependenciaProceso=new List<int>();
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             string query = "select TipoDependenciaProceso from Fiscalizacion.contribuyente where Nit_CC=@nit";
 
@@ -381,7 +375,6 @@ namespace Beneficios_Tributarios
         public DataTable VerificarSiEstaEnBDFiscalizacion(String nit)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             string query = "select Nit_CC from Fiscalizacion.contribuyente where Nit_CC=@nit";
 
@@ -401,7 +394,6 @@ namespace Beneficios_Tributarios
         public DataTable verificarDoble(String nit, int tipoproceso, int tipotramite)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             string query = "select Nit_CC, Nombres_Apellidos, Telefono, Email, Dir_Notifi, TipoDependenciaProceso, Estado, Fecha, Hora, Comentario, Tipoimpuesto from Fiscalizacion.contribuyente where Nit_CC=@nit" + " and tipodependenciaproceso= " + tipoproceso + " and Tipoimpuesto = " + tipotramite;
 
@@ -417,7 +409,6 @@ namespace Beneficios_Tributarios
         public DataTable Consultar(String nit)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             string query = "select Nit_CC,Nombres_Apellidos,Telefono,Email,Dir_Notifi  from Fiscalizacion.contribuyente where Nit_CC=@nit";
 
@@ -437,7 +428,6 @@ namespace Beneficios_Tributarios
         public DataTable roles(String nit)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             string query = "select Usuario,Contrase,Nombre,Perfil,autorizacion  from Fiscalizacion.Logins where Usuario=@nit";
 
@@ -456,7 +446,6 @@ namespace Beneficios_Tributarios
         public DataTable VerificarEstado(String nit)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
 
             string query = "select Nit_CC from Fiscalizacion.contribuyente where Nit_CC=@nit" + " and " + " Estado=" + 1;
 
