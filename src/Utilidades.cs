@@ -312,7 +312,7 @@ namespace Beneficios_Tributarios
         {
             DataSet ds = new DataSet();
 
-            string query = "select nit from Fiscalizacion.tblRestriccion where nit=@nit" + " and " + " bloqueo=" + (int)0;
+            string query = "select nit from Fiscalizacion.tblRestriccion where nit=@nit" + " and " + " bloqueo=" + 0;
 
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
