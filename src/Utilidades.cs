@@ -260,10 +260,10 @@ namespace Beneficios_Tributarios
             Cmd.CommandType = CommandType.StoredProcedure;
             Cmd.Parameters.Add(parametronit);
 
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
             // Fill opens the connection if it is closed and closes it again afterwards, so this
             // method needs no explicit Open or Close.
-            obj_dt.Fill(ds);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
@@ -279,8 +279,8 @@ namespace Beneficios_Tributarios
             Cmd.CommandType = CommandType.StoredProcedure;
             Cmd.Parameters.Add(parametronit);
 
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
@@ -297,8 +297,8 @@ namespace Beneficios_Tributarios
             Cmd.CommandType = CommandType.StoredProcedure;
             Cmd.Parameters.Add(parametronit);
 
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
@@ -317,8 +317,8 @@ namespace Beneficios_Tributarios
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
             Cmd.Parameters.AddWithValue("@nit", nit ?? string.Empty);
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             if (ds.Tables[0].Rows.Count > 0)
                 return true;
@@ -336,8 +336,8 @@ namespace Beneficios_Tributarios
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
             Cmd.Parameters.AddWithValue("@nit", nit ?? string.Empty);
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
@@ -355,8 +355,8 @@ namespace Beneficios_Tributarios
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
             Cmd.Parameters.AddWithValue("@nit", (object)nit ?? DBNull.Value);
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
             if(ds.Tables[0].Rows.Count==0)
               return listTipoDependenciaProceso;
 
@@ -381,8 +381,8 @@ namespace Beneficios_Tributarios
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
             Cmd.Parameters.AddWithValue("@nit", (object)nit ?? DBNull.Value);
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
@@ -400,8 +400,8 @@ namespace Beneficios_Tributarios
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
             Cmd.Parameters.AddWithValue("@nit", (object)nit ?? DBNull.Value);
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
@@ -415,8 +415,8 @@ namespace Beneficios_Tributarios
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
             Cmd.Parameters.AddWithValue("@nit", (object)nit ?? DBNull.Value);
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
@@ -434,8 +434,8 @@ namespace Beneficios_Tributarios
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
             Cmd.Parameters.AddWithValue("@nit", nit ?? string.Empty);
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
@@ -452,8 +452,8 @@ namespace Beneficios_Tributarios
             SqlCommand Cmd = new SqlCommand(query, ConexionDesarrollo);
             Cmd.CommandType = CommandType.Text;
             Cmd.Parameters.AddWithValue("@nit", (object)nit ?? DBNull.Value);
-            SqlDataAdapter obj_dt = new SqlDataAdapter(Cmd);
-            obj_dt.Fill(ds);
+            SqlDataAdapter adaptador = new SqlDataAdapter(Cmd);
+            adaptador.Fill(ds);
 
             return ds.Tables[0];
         }
